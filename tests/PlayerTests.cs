@@ -261,11 +261,7 @@ public class PlayerTests
             heart = Heart(rig.player);
             rig.player.transform.position = new Vector3(3, 0, 3);
 
-            SubtitleManager subtitles = Stage.Add<SubtitleManager>("Subtitles");
-            subtitle = Stage.Add<TextMeshProUGUI>("Subtitle");
-            subtitle.gameObject.SetActive(true);
-            subtitles.subtitleText = subtitle;
-            subtitles.defaultStyle = ScriptableObject.CreateInstance<SubtitleStyle>();
+            subtitle = Stage.Subtitles();
             vignette = Stage.Add<Image>("Vignette");
             vignette.color = new Color(0, 0, 0, 0);
             vignette.gameObject.SetActive(true);
@@ -279,20 +275,11 @@ public class PlayerTests
             Host.Set(punishment, "playerMovement", rig.movement);
             Host.Set(punishment, "playerBody", rig.player.transform);
             Host.Set(punishment, "vignetteImage", vignette);
-            subtitles.gameObject.SetActive(true);
             punishment.gameObject.SetActive(true);
             rig.Start();
         }
 
-        public bool WaitForPhrase(float seconds)
-        {
-            for (float end = Time.time + seconds; Time.time < end;)
-            {
-                Host.Frame();
-                if (subtitle.text != "") return true;
-            }
-            return false;
-        }
+        public bool WaitForPhrase(float seconds) => Stage.Until(() => subtitle.text != "", seconds);
     }
 
     [Fact]

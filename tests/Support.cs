@@ -19,6 +19,57 @@ static class Stage
     public static AudioClip Clip(string name, float seconds = 1f) => AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
 
     public static bool WasHeard(AudioClip clip) => Host.Heard.Exists(s => s.clip == clip);
+
+    public static int TimesHeard(AudioClip clip) => Host.Heard.FindAll(s => s.clip == clip).Count;
+
+    /// <summary>A subtitle manager with its text and a default style; gives the text.</summary>
+    public static TMPro.TextMeshProUGUI Subtitles(SubtitleStyle style = null, TMPro.TextMeshProUGUI echo = null)
+    {
+        SubtitleManager subtitles = Add<SubtitleManager>("Subtitles");
+        subtitles.subtitleText = new GameObject("Subtitle").AddComponent<TMPro.TextMeshProUGUI>();
+        subtitles.echoText = echo;
+        subtitles.defaultStyle = style ?? ScriptableObject.CreateInstance<SubtitleStyle>();
+        subtitles.gameObject.SetActive(true);
+        return subtitles.subtitleText;
+    }
+
+    /// <summary>Runs frames until the condition holds, for at most that long; tells whether it came.</summary>
+    public static bool Until(System.Func<bool> condition, float seconds)
+    {
+        for (float end = Time.time + seconds; !condition(); Host.Frame())
+            if (Time.time >= end) return false;
+        return true;
+    }
+
+    /// <summary>What the console printed while the action ran.</summary>
+    public static string Log(System.Action action)
+    {
+        System.IO.TextWriter console = System.Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        try { action(); }
+        finally { System.Console.SetOut(console); }
+        return log.ToString();
+    }
+
+    /// <summary>A trigger box, inactive, with one script on it.</summary>
+    public static T Zone<T>(Vector3 position, float size = 2f) where T : Component
+    {
+        GameObject zone = Make(typeof(T).Name);
+        BoxCollider box = zone.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = Vector3.one * size;
+        zone.transform.position = position;
+        return zone.AddComponent<T>();
+    }
+
+    /// <summary>An object kept under an inactive root, as a prefab is kept out of the scene.</summary>
+    public static GameObject Prefab(string name)
+    {
+        GameObject prefab = new GameObject(name);
+        prefab.transform.SetParent(Make("Prefabs").transform, false);
+        return prefab;
+    }
 }
 
 /// <summary>The player as the hallway has it: a floor, the body with its box and movement, the main camera as its child.</summary>
