@@ -16,6 +16,16 @@ static class Stage
 
     public static T Add<T>(string name = "Object") where T : Component => Make(name).AddComponent<T>();
 
+    /// <summary>A new active UI element or component on an object of its own.</summary>
+    public static T Ui<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+
+    /// <summary>Sets several serialized fields, as a scene file would.</summary>
+    public static T Wire<T>(T target, params (string field, object value)[] fields)
+    {
+        foreach (var (field, value) in fields) Host.Set(target, field, value);
+        return target;
+    }
+
     public static AudioClip Clip(string name, float seconds = 1f) => AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
 
     public static bool WasHeard(AudioClip clip) => Host.Heard.Exists(s => s.clip == clip);
