@@ -15,12 +15,8 @@ public class MenuTests
         resetWarning = Stage.Make(); quitWarning = Stage.Make();
         resultsText = Stage.Add<TextMeshProUGUI>();
         foreach (GameObject go in new[] { credits, reset, results, resetWarning, quitWarning }) go.SetActive(true);
-        Host.Set(menu, "creditsButton", credits);
-        Host.Set(menu, "resetProgressButton", reset);
-        Host.Set(menu, "resultsPanel", results);
-        Host.Set(menu, "resultsText", resultsText);
-        Host.Set(menu, "resetWarningPanel", resetWarning);
-        Host.Set(menu, "quitWarningPanel", quitWarning);
+        Stage.Wire(menu, ("creditsButton", credits), ("resetProgressButton", reset), ("resultsPanel", results), ("resultsText", resultsText),
+            ("resetWarningPanel", resetWarning), ("quitWarningPanel", quitWarning));
         menu.gameObject.SetActive(true);
         Host.Frame();
         return menu;

@@ -17,11 +17,8 @@ public class OrigamiTests
     CollectibleManager Manager()
     {
         manager = Stage.Add<CollectibleManager>("Collectibles");
-        Host.Set(manager, "allCollectibleIDs", ids);
-        Host.Set(manager, "allNames", new[] { "Крыса", "Бык", "Журавль" });
-        Host.Set(manager, "allThoughts", new[] { "Она любила крыс.", "Упрямый.", "Последний." });
-        Host.Set(manager, "allNoteNames", new[] { "До", "Ре", "" });
-        Host.Set(manager, "allNotes", notes);
+        Stage.Wire(manager, ("allCollectibleIDs", ids), ("allNames", new[] { "Крыса", "Бык", "Журавль" }),
+            ("allThoughts", new[] { "Она любила крыс.", "Упрямый.", "Последний." }), ("allNoteNames", new[] { "До", "Ре", "" }), ("allNotes", notes));
         manager.OnAnyCollected.AddListener(() => any++);
         manager.OnAllAnimalsCollected.AddListener(() => animals++);
         manager.OnAllCollected.AddListener(() => all++);
@@ -34,9 +31,7 @@ public class OrigamiTests
         CollectibleItem item = Stage.Add<CollectibleItem>(id);
         item.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
         item.transform.position = at;
-        Host.Set(item, "collectibleID", id);
-        Host.Set(item, "paperSound", paper);
-        Host.Set(item, "hoverIndicator", hover);
+        Stage.Wire(item, ("collectibleID", id), ("paperSound", paper), ("hoverIndicator", hover));
         item.gameObject.SetActive(true);
         return item;
     }
@@ -48,8 +43,8 @@ public class OrigamiTests
         Rig rig = new Rig().Start();
         Manager();
         CollectibleNotification notification = Stage.Add<CollectibleNotification>("Notification");
-        TextMeshProUGUI text = new GameObject().AddComponent<TextMeshProUGUI>();
-        CanvasGroup group = new GameObject().AddComponent<CanvasGroup>();
+        TextMeshProUGUI text = Stage.Ui<TextMeshProUGUI>();
+        CanvasGroup group = Stage.Ui<CanvasGroup>();
         Host.Set(notification, "notificationText", text);
         Host.Set(notification, "notificationGroup", group);
         notification.gameObject.SetActive(true);
@@ -144,17 +139,9 @@ public class OrigamiTests
         Button play = Ui<Button>();
         AudioSource source = Ui<AudioSource>();
         AudioClip lullaby = Stage.Clip("lullaby", 3f);
-        Host.Set(journal, "slots", slots);
-        Host.Set(journal, "titleText", title);
-        Host.Set(journal, "subtitleText", subtitle);
-        Host.Set(journal, "progressText", progress);
-        Host.Set(journal, "thoughtTitleText", thoughtTitle);
-        Host.Set(journal, "thoughtText", thought);
-        Host.Set(journal, "thoughtPanel", thoughtPanel);
-        Host.Set(journal, "playLullabyButton", play);
-        Host.Set(journal, "playButtonLabel", label);
-        Host.Set(journal, "journalAudioSource", source);
-        Host.Set(journal, "fullLullabyClip", lullaby);
+        Stage.Wire(journal, ("slots", slots), ("titleText", title), ("subtitleText", subtitle), ("progressText", progress),
+            ("thoughtTitleText", thoughtTitle), ("thoughtText", thought), ("thoughtPanel", thoughtPanel), ("playLullabyButton", play),
+            ("playButtonLabel", label), ("journalAudioSource", source), ("fullLullabyClip", lullaby));
         JournalOpenButton opener = Stage.Add<JournalOpenButton>("Open");
         Host.Set(opener, "journalPanel", panel);
         Host.Set(opener, "journal", journal);
@@ -227,12 +214,8 @@ public class OrigamiTests
         pausePanel.SetActive(false);
         AudioClip heartbeat = Stage.Clip("pause heartbeat");
         AudioMixer mixer = new AudioMixer();
-        Host.Set(pause, "pausePanel", pausePanel);
-        Host.Set(pause, "journalPanel", journal);
-        Host.Set(pause, "exitWarningPanel", warning);
-        Host.Set(pause, "mouseLook", look);
-        Host.Set(pause, "audioMixer", mixer);
-        Host.Set(pause, "pauseHeartbeatClip", heartbeat);
+        Stage.Wire(pause, ("pausePanel", pausePanel), ("journalPanel", journal), ("exitWarningPanel", warning), ("mouseLook", look),
+            ("audioMixer", mixer), ("pauseHeartbeatClip", heartbeat));
         pause.gameObject.SetActive(true);
         Host.Frame();
         Assert.False(warning.activeSelf);

@@ -152,14 +152,6 @@ public class PlayerTests
         return times;
     }
 
-    static HeartbeatController Heart(GameObject on)
-    {
-        HeartbeatController heart = on.AddComponent<HeartbeatController>();
-        on.AddComponent<AudioSource>();
-        Host.Set(heart, "heartbeatClips", new[] { Stage.Clip("beat", 0.2f) });
-        return heart;
-    }
-
     [Fact]
     public void TheFootstepLightShinesWhileMovingThenFadesToIdleAndOut()
     {
@@ -188,7 +180,7 @@ public class PlayerTests
         Rig rig = new Rig();
         rig.player.AddComponent<FootstepLight>();
         rig.player.GetComponent<Light>().intensity = 0f;
-        HeartbeatController heart = Heart(rig.player);
+        HeartbeatController heart = Stage.Heart(rig.player, Stage.Clip("beat", 0.2f));
         rig.Start();
 
         Host.Run(5f);
@@ -223,7 +215,7 @@ public class PlayerTests
         Host.Reset();
         GameObject player = Stage.Make("Player");
         player.AddComponent<FootstepLight>();
-        HeartbeatController heart = Heart(player);
+        HeartbeatController heart = Stage.Heart(player, Stage.Clip("beat", 0.2f));
         Host.Set(heart, "darkThreshold", -1f);
         player.SetActive(true);
         Host.Frame();
@@ -258,7 +250,7 @@ public class PlayerTests
         {
             rig.player.AddComponent<FootstepLight>();
             rig.player.GetComponent<Light>().intensity = 0f;
-            heart = Heart(rig.player);
+            heart = Stage.Heart(rig.player, Stage.Clip("beat", 0.2f));
             rig.player.transform.position = new Vector3(3, 0, 3);
 
             subtitle = Stage.Subtitles();
@@ -269,12 +261,8 @@ public class PlayerTests
             startPoint.position = new Vector3(0, 0, -5);
 
             StandingPunishment punishment = Stage.Add<StandingPunishment>("Punishment");
-            Host.Set(punishment, "panicPhrases", phrases);
-            Host.Set(punishment, "startPoint", startPoint);
-            Host.Set(punishment, "heartbeat", heart);
-            Host.Set(punishment, "playerMovement", rig.movement);
-            Host.Set(punishment, "playerBody", rig.player.transform);
-            Host.Set(punishment, "vignetteImage", vignette);
+            Stage.Wire(punishment, ("panicPhrases", phrases), ("startPoint", startPoint), ("heartbeat", heart), ("playerMovement", rig.movement),
+                ("playerBody", rig.player.transform), ("vignetteImage", vignette));
             punishment.gameObject.SetActive(true);
             rig.Start();
         }

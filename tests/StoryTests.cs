@@ -99,8 +99,7 @@ public class StoryTests
 
         public Panic()
         {
-            heart = Stage.Wire(rig.player.AddComponent<HeartbeatController>(), ("heartbeatClips", new[] { beat }), ("darkThreshold", -1f));
-            rig.player.AddComponent<AudioSource>();
+            heart = Stage.Wire(Stage.Heart(rig.player, beat), ("darkThreshold", -1f));
             shake = rig.camera.AddComponent<CameraShake>();
             rig.Start();
             kitchen.position = new Vector3(10, 0, 10);
@@ -225,8 +224,7 @@ public class StoryTests
         Host.Reset();
         GameState.IsDialogueActive = false;
         Rig rig = new Rig();
-        HeartbeatController heart = rig.player.AddComponent<HeartbeatController>();
-        rig.player.AddComponent<AudioSource>();
+        HeartbeatController heart = Stage.Heart(rig.player, Stage.Clip("beat"));
         rig.Start();
         CollectibleManager manager = Stage.Wire(Stage.Add<CollectibleManager>(), ("allCollectibleIDs", new[] { "rat", "crane" }));
         manager.gameObject.SetActive(true);

@@ -32,6 +32,13 @@ static class Stage
 
     public static int TimesHeard(AudioClip clip) => Host.Heard.FindAll(s => s.clip == clip).Count;
 
+    /// <summary>A heartbeat with its AudioSource on that object, beating with the given clip.</summary>
+    public static HeartbeatController Heart(GameObject on, AudioClip beat)
+    {
+        on.AddComponent<AudioSource>();
+        return Wire(on.AddComponent<HeartbeatController>(), ("heartbeatClips", new[] { beat }));
+    }
+
     /// <summary>A subtitle manager with its text and a default style; gives the text.</summary>
     public static TMPro.TextMeshProUGUI Subtitles(SubtitleStyle style = null, TMPro.TextMeshProUGUI echo = null)
     {

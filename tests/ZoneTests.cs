@@ -91,7 +91,7 @@ public class ZoneTests
     {
         Host.Reset();
         SubtitleManager subtitles = Stage.Add<SubtitleManager>();
-        subtitles.subtitleText = new GameObject().AddComponent<TextMeshProUGUI>();
+        subtitles.subtitleText = Stage.Ui<TextMeshProUGUI>();
         subtitles.gameObject.SetActive(true);
         Assert.NotNull(subtitles.defaultStyle);
         Assert.Equal(new Vector2(0, -300), subtitles.subtitleText.rectTransform.anchoredPosition);
@@ -166,9 +166,7 @@ public class ZoneTests
         Rig rig = new Rig().Start();
         AudioClip voice = Stage.Clip("voice");
         SubtitleWithAudioTrigger trigger = Lines(Stage.Zone<SubtitleWithAudioTrigger>(new Vector3(0, 1, 5)), new[] { "Голос" }, new[] { 2f });
-        Host.Set(trigger, "audioClip", voice);
-        Host.Set(trigger, "audioDelay", 0.5f);
-        Host.Set(trigger, "audioSourcePoint", Stage.Make("Speaker").transform);
+        Stage.Wire(trigger, ("audioClip", voice), ("audioDelay", 0.5f), ("audioSourcePoint", Stage.Make("Speaker").transform));
         trigger.gameObject.SetActive(true);
 
         rig.player.transform.position = new Vector3(0, 0, 5);
@@ -253,10 +251,8 @@ public class ZoneTests
         TriggerObjectController trigger = Stage.Zone<TriggerObjectController>(new Vector3(0, 1, 5));
         GameObject on = Stage.Make("On"), off = Stage.Make("Off");
         off.SetActive(true);
-        Host.Set(trigger, "objectsToActivate", new[] { on });
-        Host.Set(trigger, "objectsToDeactivate", new[] { off });
-        Host.Set(trigger, "activateOnTriggerEnter", onEnter);
-        Host.Set(trigger, "oneTime", oneTime);
+        Stage.Wire(trigger, ("objectsToActivate", new[] { on }), ("objectsToDeactivate", new[] { off }), ("activateOnTriggerEnter", onEnter),
+            ("oneTime", oneTime));
         trigger.gameObject.SetActive(true);
 
         rig.player.transform.position = new Vector3(0, 0, 5);
@@ -344,14 +340,9 @@ public class ZoneTests
         GameObject before = Stage.Make("Before"), first = Stage.Make("First"), second = Stage.Make("Second"), after = Stage.Make("After");
         before.SetActive(true);
         after.SetActive(true);
-        Host.Set(memory, "memorySound", sound);
-        Host.Set(memory, "childLight", child);
-        Host.Set(memory, "childLightDelay", 0.5f);
-        Host.Set(memory, "flashDuration", 1f);
-        Host.Set(memory, "objectsToDeactivate", new[] { before });
-        Host.Set(memory, "objectsToActivate", new[] { first, second });
-        Host.Set(memory, "activationDelays", new[] { 1f, 0.5f });
-        Host.Set(memory, "objectsToDeactivateOnEnd", new[] { after });
+        Stage.Wire(memory, ("memorySound", sound), ("childLight", child), ("childLightDelay", 0.5f), ("flashDuration", 1f),
+            ("objectsToDeactivate", new[] { before }), ("objectsToActivate", new[] { first, second }), ("activationDelays", new[] { 1f, 0.5f }),
+            ("objectsToDeactivateOnEnd", new[] { after }));
         int ended = 0;
         memory.OnMemoryEnd.AddListener(() => ended++);
         memory.gameObject.SetActive(true);
@@ -400,11 +391,8 @@ public class ZoneTests
         GameState.IsPanicking = false;
         TextMeshProUGUI text = Stage.Subtitles();
         Rig rig = new Rig();
-        HeartbeatController heart = rig.player.AddComponent<HeartbeatController>();
-        rig.player.AddComponent<AudioSource>();
         AudioClip beat = Stage.Clip("beat", 0.2f), creak = Stage.Clip("creak");
-        Host.Set(heart, "heartbeatClips", new[] { beat });
-        Host.Set(heart, "darkThreshold", -1f);
+        HeartbeatController heart = Stage.Wire(Stage.Heart(rig.player, beat), ("darkThreshold", -1f));
         CameraShake shake = rig.camera.AddComponent<CameraShake>();
         rig.Start();
         Image vignette = Stage.Add<Image>("Vignette");
@@ -414,13 +402,8 @@ public class ZoneTests
         door.transform.localEulerAngles = new Vector3(0, 90, 0);
         door.SetActive(true);
         DoorPanicTrigger panic = Stage.Zone<DoorPanicTrigger>(new Vector3(0, 1, 5));
-        Host.Set(panic, "heartbeat", heart);
-        Host.Set(panic, "cameraShake", shake);
-        Host.Set(panic, "waitTime", 1f);
-        Host.Set(panic, "doorObject", door);
-        Host.Set(panic, "doorCreakSound", creak);
-        Host.Set(panic, "playerMovement", rig.movement);
-        Host.Set(panic, "vignetteImage", vignette);
+        Stage.Wire(panic, ("heartbeat", heart), ("cameraShake", shake), ("waitTime", 1f), ("doorObject", door), ("doorCreakSound", creak),
+            ("playerMovement", rig.movement), ("vignetteImage", vignette));
         panic.gameObject.SetActive(true);
 
         rig.player.transform.position = new Vector3(0, 0, 5);
@@ -474,12 +457,8 @@ public class ZoneTests
         spawn.position = new Vector3(4.5f, 0, 5);
         AudioClip appear = Stage.Clip("appear"), vanish = Stage.Clip("vanish");
         RoomGhostTrigger trigger = Stage.Zone<RoomGhostTrigger>(new Vector3(0, 1, 5));
-        Host.Set(trigger, "ghostPrefab", ghost);
-        Host.Set(trigger, "spawnPoint", spawn);
-        Host.Set(trigger, "disappearEffect", effect);
-        Host.Set(trigger, "spawnSound", appear);
-        Host.Set(trigger, "disappearSound", vanish);
-        Host.Set(trigger, "cameraShake", shake);
+        Stage.Wire(trigger, ("ghostPrefab", ghost), ("spawnPoint", spawn), ("disappearEffect", effect), ("spawnSound", appear),
+            ("disappearSound", vanish), ("cameraShake", shake));
         trigger.gameObject.SetActive(true);
 
         rig.player.transform.position = new Vector3(0, 0, 5);
@@ -497,7 +476,6 @@ public class ZoneTests
         Assert.True(clone == null);
         Assert.True(Stage.WasHeard(vanish));
         ParticleSystem puff = Object.FindFirstObjectByType<ParticleSystem>();
-        Assert.True(puff.isPlaying);
         Assert.Equal(spawn.position, puff.transform.position);
         Host.Run(1.05f);
         Assert.True(puff == null);

@@ -26,7 +26,7 @@ namespace UnityEngine
 
         internal override bool Box(out Vector3 min, out Vector3 max)
         {
-            Vector3 s = transform.worldScale;
+            Vector3 s = transform.lossyScale;
             Vector3 c = transform.position + Vector3.Scale(center, s);
             Vector3 half = Vector3.Scale(size, s) * 0.5f;
             half = new Vector3(Math.Abs(half.x), Math.Abs(half.y), Math.Abs(half.z));

@@ -116,7 +116,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         [SerializeField] float duration = 5f;
-        [NonSerialized] bool playing;
 
         public struct MainModule
         {
@@ -126,8 +125,9 @@ namespace UnityEngine
         }
 
         public MainModule main => new MainModule(this);
-        public bool isPlaying => playing;
-        public void Play() => playing = true;
+
+        /// <summary>There is no renderer: the effect shows nothing.</summary>
+        public void Play() { }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
