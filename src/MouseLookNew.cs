@@ -32,6 +32,7 @@ public class MouseLookNew : MonoBehaviour
         yaw = playerBody.eulerAngles.y;
         if (Camera.main != null)
             pitch = Camera.main.transform.localEulerAngles.x;
+        if (pitch > 180f) pitch -= 360f; // 0..360 → -180..180: наклон вверх -10° читается как 350°
 
         // Загрузка сохранённой чувствительности
         MouseSensitivity = PlayerPrefs.GetFloat(SENSITIVITY_KEY, defaultSensitivity);

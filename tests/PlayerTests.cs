@@ -76,6 +76,7 @@ public class PlayerTests
         look.playerBody = rig.player.transform;
         look.minPitch = -80f;
         look.maxPitch = 60f;
+        rig.camera.transform.localRotation = Quaternion.Euler(-10, 0, 0);
         rig.Start();
         Assert.Equal(2f, look.MouseSensitivity);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
@@ -83,7 +84,7 @@ public class PlayerTests
         Host.MouseMove(new Vector2(10, 4));
         Host.Frame();
         Assert.Equal(20f, rig.player.transform.eulerAngles.y, 3);
-        Assert.Equal(352f, rig.camera.transform.localEulerAngles.x, 3);
+        Assert.Equal(342f, rig.camera.transform.localEulerAngles.x, 3);
         Host.Frame();
         Assert.Equal(20f, rig.player.transform.eulerAngles.y, 3);
 
