@@ -128,16 +128,15 @@ public class OrigamiTests
     {
         Host.Reset();
         Manager();
-        T Ui<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
         GameObject panel = Stage.Make("Journal");
         CollectibleJournal journal = panel.AddComponent<CollectibleJournal>();
         CollectibleJournal.SlotUI[] slots = new CollectibleJournal.SlotUI[3];
-        for (int i = 0; i < 3; i++) slots[i] = new CollectibleJournal.SlotUI { icon = Ui<Image>(), button = Ui<Button>(), background = Ui<Image>() };
-        TextMeshProUGUI title = Ui<TextMeshProUGUI>(), subtitle = Ui<TextMeshProUGUI>(), progress = Ui<TextMeshProUGUI>();
-        TextMeshProUGUI thoughtTitle = Ui<TextMeshProUGUI>(), thought = Ui<TextMeshProUGUI>(), label = Ui<TextMeshProUGUI>();
+        for (int i = 0; i < 3; i++) slots[i] = new CollectibleJournal.SlotUI { icon = Stage.Ui<Image>(), button = Stage.Ui<Button>(), background = Stage.Ui<Image>() };
+        TextMeshProUGUI title = Stage.Ui<TextMeshProUGUI>(), subtitle = Stage.Ui<TextMeshProUGUI>(), progress = Stage.Ui<TextMeshProUGUI>();
+        TextMeshProUGUI thoughtTitle = Stage.Ui<TextMeshProUGUI>(), thought = Stage.Ui<TextMeshProUGUI>(), label = Stage.Ui<TextMeshProUGUI>();
         GameObject thoughtPanel = new GameObject("Thought");
-        Button play = Ui<Button>();
-        AudioSource source = Ui<AudioSource>();
+        Button play = Stage.Ui<Button>();
+        AudioSource source = Stage.Ui<AudioSource>();
         AudioClip lullaby = Stage.Clip("lullaby", 3f);
         Stage.Wire(journal, ("slots", slots), ("titleText", title), ("subtitleText", subtitle), ("progressText", progress),
             ("thoughtTitleText", thoughtTitle), ("thoughtText", thought), ("thoughtPanel", thoughtPanel), ("playLullabyButton", play),
@@ -219,11 +218,10 @@ public class OrigamiTests
         pause.gameObject.SetActive(true);
         Host.Frame();
         Assert.False(warning.activeSelf);
-        void Escape() { Host.Press(Keyboard.current.escapeKey); Host.Frame(); }
 
-        Escape();
+        Stage.Press(Keyboard.current.escapeKey);
         Assert.False(journal.activeSelf || pausePanel.activeSelf);
-        Escape();
+        Stage.Press(Keyboard.current.escapeKey);
         Assert.True(pausePanel.activeSelf && AudioListener.pause && Cursor.visible);
         Assert.Equal((0f, CursorLockMode.None), (Time.timeScale, Cursor.lockState));
         Assert.False(look.enabled);
@@ -234,7 +232,7 @@ public class OrigamiTests
 
         pause.RequestQuitToMainMenu();
         Assert.True(warning.activeSelf);
-        Escape();
+        Stage.Press(Keyboard.current.escapeKey);
         Assert.False(warning.activeSelf);
         Assert.True(pausePanel.activeSelf);
         pause.RequestQuitToMainMenu();
@@ -242,10 +240,10 @@ public class OrigamiTests
         Assert.False(warning.activeSelf);
 
         GameState.IsDialogueActive = true;
-        Escape();
+        Stage.Press(Keyboard.current.escapeKey);
         Assert.True(pausePanel.activeSelf);
         GameState.IsDialogueActive = false;
-        Escape();
+        Stage.Press(Keyboard.current.escapeKey);
         Assert.False(pausePanel.activeSelf || AudioListener.pause || Cursor.visible);
         Assert.Equal((1f, CursorLockMode.Locked), (Time.timeScale, Cursor.lockState));
         Assert.True(look.enabled);
@@ -260,7 +258,7 @@ public class OrigamiTests
         Assert.Equal(-60f, db, 3);
         Assert.Equal(0.001f, PlayerPrefs.GetFloat("MasterVolume"));
 
-        Escape();
+        Stage.Press(Keyboard.current.escapeKey);
         pause.QuitToMainMenu();
         Assert.Equal((1f, false), (Time.timeScale, AudioListener.pause));
         Assert.Equal("MainMenuScene", SceneManager.GetActiveScene().name);

@@ -116,8 +116,7 @@ public class PlayerTests
         MouseLookNew look = rig.player.AddComponent<MouseLookNew>();
         SensitivitySlider sensitivity = Stage.Add<SensitivitySlider>("Sensitivity");
         Slider slider = sensitivity.gameObject.AddComponent<Slider>();
-        TextMeshProUGUI label = Stage.Add<TextMeshProUGUI>("Label");
-        label.gameObject.SetActive(true);
+        TextMeshProUGUI label = Stage.Ui<TextMeshProUGUI>();
         Host.Set(sensitivity, "mouseLook", look);
         Host.Set(sensitivity, "valueLabel", label);
         rig.Start();
@@ -255,9 +254,8 @@ public class PlayerTests
             rig.player.transform.position = new Vector3(3, 0, 3);
 
             subtitle = Stage.Subtitles();
-            vignette = Stage.Add<Image>("Vignette");
+            vignette = Stage.Ui<Image>();
             vignette.color = new Color(0, 0, 0, 0);
-            vignette.gameObject.SetActive(true);
             startPoint = Stage.Make("Start").transform;
             startPoint.position = new Vector3(0, 0, -5);
 

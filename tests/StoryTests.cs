@@ -9,12 +9,6 @@ public class StoryTests
 {
     static Keyboard Keys => Keyboard.current;
 
-    static void Press(ButtonControl control)
-    {
-        Host.Press(control);
-        Host.Frame();
-    }
-
     [Fact]
     public void TheExpositionShowsAndFadesIntoTheHallway()
     {
@@ -62,7 +56,7 @@ public class StoryTests
         Assert.False(indicator.gameObject.activeSelf);
 
         Host.Run(0.5f);
-        Press(Keys.spaceKey);
+        Stage.Press(Keys.spaceKey);
         Assert.True(panel.activeSelf);
         Host.Run(1.05f);
         Assert.True(indicator.gameObject.activeSelf);
@@ -77,7 +71,7 @@ public class StoryTests
             Assert.InRange(group.alpha, 0.3f, 1f);
         }
         Assert.True(low < 0.85f && high > 1.15f);
-        Press(Keys.enterKey);
+        Stage.Press(Keys.enterKey);
         Assert.False(panel.activeSelf || indicator.gameObject.activeSelf);
 
         GameObject later = new GameObject("Later panel");
@@ -263,12 +257,12 @@ public class StoryTests
         Host.Run(0.5f);
         Assert.Equal(new Vector2(0, 20), current.rectTransform.anchoredPosition);
         Assert.NotEqual(1f, dots.color.a);
-        Press(Keys.spaceKey);
+        Stage.Press(Keys.spaceKey);
         Assert.Equal(("Следователь.", "Кто там?", 1), (current.text, previous.text, last));
         Host.Run(0.6f);
         Assert.False(previous.gameObject.activeSelf);
         Assert.Equal(new Vector2(0, 40), current.rectTransform.anchoredPosition);
-        Press(Keys.enterKey);
+        Stage.Press(Keys.enterKey);
         Assert.False(current.gameObject.activeSelf || dialogue.IsDialogueActive);
 
         Host.Run(2.55f);
@@ -282,7 +276,7 @@ public class StoryTests
             Assert.True(more.activeSelf);
             Host.Run(1f);
             Assert.Equal(firstSprite, epilogueImage.sprite);
-            Press(Keys.spaceKey);
+            Stage.Press(Keys.spaceKey);
             Host.Run(0.85f);
             Assert.Equal(("Солнце пробилось сквозь копоть...", secondSprite), (epilogue.text, epilogueImage.sprite));
             Host.Run(0.85f);
@@ -353,7 +347,7 @@ public class StoryTests
         Assert.InRange(lines[0].alpha, 0.3f, 0.7f);
         Assert.Equal(0f, lines[1].alpha);
         Assert.False(black.gameObject.activeSelf);
-        Press(Keys.spaceKey);
+        Stage.Press(Keys.spaceKey);
         Host.Run(4.6f);
         Assert.Equal(1f, lines[1].alpha);
         Assert.False(skip.activeSelf);
@@ -362,7 +356,7 @@ public class StoryTests
         Assert.Equal("", SceneManager.GetActiveScene().name ?? "");
         Host.Run(0.55f);
         Assert.Equal(0f, lines[0].alpha);
-        Press(Keys.escapeKey);
+        Stage.Press(Keys.escapeKey);
         Assert.Equal("MainMenuScene", SceneManager.GetActiveScene().name);
     }
 

@@ -19,6 +19,13 @@ static class Stage
     /// <summary>A new active UI element or component on an object of its own.</summary>
     public static T Ui<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
+    /// <summary>Presses the control and runs the frame that sees it.</summary>
+    public static void Press(UnityEngine.InputSystem.ButtonControl control)
+    {
+        Host.Press(control);
+        Host.Frame();
+    }
+
     /// <summary>Sets several serialized fields, as a scene file would.</summary>
     public static T Wire<T>(T target, params (string field, object value)[] fields)
     {

@@ -395,8 +395,7 @@ public class ZoneTests
         HeartbeatController heart = Stage.Wire(Stage.Heart(rig.player, beat), ("darkThreshold", -1f));
         CameraShake shake = rig.camera.AddComponent<CameraShake>();
         rig.Start();
-        Image vignette = Stage.Add<Image>("Vignette");
-        vignette.gameObject.SetActive(true);
+        Image vignette = Stage.Ui<Image>();
         GameObject door = Stage.Make("Door");
         BoxCollider doorBox = door.AddComponent<BoxCollider>();
         door.transform.localEulerAngles = new Vector3(0, 90, 0);
