@@ -139,6 +139,7 @@ public class CreditsController : MonoBehaviour
         isPlaying = true;
         yield return new WaitForSecondsRealtime(startDelay);
         
+        CanvasGroup lastPlayed = null;
         for (int i = 0; i < credits.Length; i++)
         {
             CreditLine line = credits[i];
@@ -166,12 +167,12 @@ public class CreditsController : MonoBehaviour
             // are visible together for that long. The last line is never faded.
             if (!keepPreviousLines && i > 0)
             {
-                // Lines with a null lineObject are skipped above, but this reads credits[i - 1]
-                // without a null check.
-                CanvasGroup prevCg = credits[i - 1].lineObject.GetComponent<CanvasGroup>();
+                // The last line that was played; skipped slots and lines are passed over.
+                CanvasGroup prevCg = lastPlayed;
                 if (prevCg != null)
                     StartCoroutine(FadeOut(prevCg, 0.5f));
             }
+            lastPlayed = cg;
         }
         
         isPlaying = false;

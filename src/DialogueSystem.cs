@@ -263,9 +263,9 @@ public class DialogueSystem : MonoBehaviour
     
     public void ForceEndDialogue()
     {
-        // Also stops any running slide and fade. A pending Invoke for the next message is not
-        // cancelled.
+        // Also stops any running slide and fade, and the pending Invoke for the next message.
         StopAllCoroutines();
+        CancelInvoke(nameof(ShowNextMessage));
         EndDialogue();
     }
 }

@@ -317,13 +317,17 @@ public class StoryTests
         Host.Run(4f);
         Assert.False(dialogue.IsDialogueActive);
 
-        dialogue.StartDialogue(new[] { "Раз", "Два" });
-        dialogue.ForceEndDialogue();
-        Assert.False(dialogue.IsDialogueActive || current.gameObject.activeSelf);
-
         AudioClip pen = Stage.Clip("pen");
         FinalDoorInteraction ending = Stage.Wire(Stage.Add<FinalDoorInteraction>(), ("penScratchSound", pen));
         ending.gameObject.SetActive(true);
+        dialogue.OnLastMessageShown.AddListener(ending.PlayPenScratch);
+        dialogue.StartDialogue(new[] { "Раз", "Два", "Три" });
+        Host.Run(0.2f);
+        dialogue.ForceEndDialogue();
+        Assert.False(dialogue.IsDialogueActive || current.gameObject.activeSelf);
+        Host.Run(4.5f);
+        Assert.Equal(("Раз", false), (current.text, current.gameObject.activeSelf));
+        Assert.Empty(Host.Heard);
         ending.PlayPenScratch();
         Assert.Equal((pen, 0.7f), Host.Heard[0]);
     }
@@ -336,7 +340,7 @@ public class StoryTests
         Image black = Stage.Ui<Image>();
         GameObject skip = new GameObject("Skip");
         CreditsController credits = Stage.Wire(Stage.Add<CreditsController>(), ("fadeImage", black), ("skipIndicator", skip), ("keepPreviousLines", false),
-            ("credits", System.Array.ConvertAll(lines, l => new CreditsController.CreditLine { lineObject = l.gameObject })));
+            ("credits", System.Array.ConvertAll(new[] { null, lines[0].gameObject, new GameObject("Без CanvasGroup"), lines[1].gameObject }, g => new CreditsController.CreditLine { lineObject = g })));
         credits.gameObject.SetActive(true);
         Time.timeScale = 0f;
         Host.Frame();
