@@ -75,6 +75,7 @@ public class CollectibleManager : MonoBehaviour
 
         // Any non-empty ID is stored, even one missing from the list, so CollectedCount can reach
         // TotalCount without every listed piece being found.
+        bool animalsWereCollected = AllAnimalsCollected, allWereCollected = AllCollected;
         collectedIDs.Add(id);
 
         CollectibleNotification notification = FindFirstObjectByType<CollectibleNotification>();
@@ -87,15 +88,14 @@ public class CollectibleManager : MonoBehaviour
 
         OnAnyCollected?.Invoke();
 
-        // Both sides count the same way, so this fires on every collect once the animals are done,
-        // including the final piece.
-        if (AllAnimalsCollected && CountCollectedAnimals() == TotalAnimals)
+        // Fires once, on the collect that completes the animals, and not again on later collects.
+        if (!animalsWereCollected && AllAnimalsCollected && CountCollectedAnimals() == TotalAnimals)
         {
             Debug.Log("Все 12 животных собраны! Журавль теперь доступен.");
             OnAllAnimalsCollected?.Invoke();
         }
 
-        if (AllCollected)
+        if (!allWereCollected && AllCollected)
         {
             Debug.Log("Все 13 оригами собраны!");
             OnAllCollected?.Invoke();

@@ -31,13 +31,18 @@ public class DialogueSystem : MonoBehaviour
     private bool isDialogueActive = false;
     private bool isWaitingForInput = false;
     private Coroutine indicatorPulseCoroutine;
+    private Coroutine fadeCoroutine;
+    private Vector2 slideStartPosition;
     
     public bool IsDialogueActive => isDialogueActive;
     
     void Start()
     {
         if (currentMessage != null)
+        {
             currentMessage.gameObject.SetActive(false);
+            slideStartPosition = currentMessage.rectTransform.anchoredPosition;
+        }
         if (previousMessage != null)
             previousMessage.gameObject.SetActive(false);
         if (continueIndicator != null)
@@ -79,7 +84,9 @@ public class DialogueSystem : MonoBehaviour
     
     public void StartDialogue(string[] messages)
     {
-        // Calling this again replaces any unfinished dialogue. messages must not be null.
+        // Calling this again replaces any unfinished dialogue, with its pending timed advance.
+        // messages must not be null.
+        CancelInvoke(nameof(ShowNextMessage));
         messageQueue.Clear();
         foreach (string msg in messages)
             messageQueue.Enqueue(msg);
@@ -115,13 +122,14 @@ public class DialogueSystem : MonoBehaviour
         // Taken after Dequeue, so it is true when this message is the final one.
         bool isLastMessage = (messageQueue.Count == 0);
         
-        // previousMessage is written without a null check whenever currentMessage already has
-        // text.
-        if (currentMessage != null && !string.IsNullOrEmpty(currentMessage.text))
+        // The old text moves to previousMessage, when there is one, and fades there. A fade still
+        // running is stopped first, so it cannot hide the new one.
+        if (currentMessage != null && previousMessage != null && !string.IsNullOrEmpty(currentMessage.text))
         {
             previousMessage.text = currentMessage.text;
             previousMessage.gameObject.SetActive(true);
-            StartCoroutine(FadeOutPrevious());
+            if (fadeCoroutine != null) StopCoroutine(fadeCoroutine);
+            fadeCoroutine = StartCoroutine(FadeOutPrevious());
         }
         
         currentMessage.text = message;
@@ -176,9 +184,8 @@ public class DialogueSystem : MonoBehaviour
     {
         if (currentMessage == null) yield break;
         
-        // The slide starts from wherever the text currently sits, so each message ends 20 units
-        // higher than the last. The position is never reset.
-        Vector3 startPos = currentMessage.rectTransform.anchoredPosition;
+        // Every slide starts where the text sat at Start and ends 20 units above it.
+        Vector3 startPos = slideStartPosition;
         Vector3 targetPos = startPos + Vector3.up * 20f;
         float elapsed = 0;
         

@@ -58,6 +58,11 @@ public class DoorPanicTrigger : MonoBehaviour
         {
             panicRoutine = StartCoroutine(PanicSequence());
         }
+        // Moving again before the wait ends cancels it, as leaving does.
+        else if (rb.linearVelocity.magnitude >= 0.1f && panicRoutine != null)
+        {
+            OnTriggerExit(other);
+        }
     }
     
     void OnTriggerExit(Collider other)

@@ -53,7 +53,7 @@ public class ExpositionManager : MonoBehaviour
     private IEnumerator FadeAndStart()
     {
         if (doorSound != null && audioSource != null)
-            audioSource.PlayOneShot(doorSound, soundVolume);
+            audioSource.PlayOneShot(doorSound);
         
         // Built in code as a full-screen overlay canvas. It is left in place because the scene
         // load that follows replaces it.

@@ -80,6 +80,8 @@ public class MemoryFlashback : MonoBehaviour
                 // Событие по окончании звука
                 if (memorySound != null)
                     Invoke(nameof(TriggerEndEvent), memorySound.length);
+                else
+                    TriggerEndEvent();
             }
         }
     }

@@ -46,10 +46,20 @@ public class OneTimeSubtitleTrigger : MonoBehaviour
         }
     }
 
+    private void OnTriggerExit(Collider other)
+    {
+        // Leaving before the player stops cancels the wait.
+        if (other.CompareTag("Player") && waitCoroutine != null)
+        {
+            StopCoroutine(waitCoroutine);
+            waitCoroutine = null;
+        }
+    }
+
     private IEnumerator WaitAndPlay(Rigidbody playerRb)
     {
         // Waits while speed is above the threshold, e.g. 0.2 m/s by default; leaving the trigger
-        // does not cancel this.
+        // cancels this.
         while (playerRb.linearVelocity.magnitude > stopSpeedThreshold)
             yield return null;
 

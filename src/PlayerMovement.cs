@@ -80,9 +80,9 @@ public class PlayerMovement : MonoBehaviour
             cachedMoveDirection = Vector3.zero;
         }
 
-        // Проверка земли через CheckSphere (шире, чем обычный raycast)
+        // Проверка земли через OverlapSphere (шире, чем обычный raycast); свой коллайдер не в счёт
         Vector3 sphereCenter = transform.position + Vector3.up * groundCheckRadius;
-        isGrounded = Physics.CheckSphere(sphereCenter, groundCheckRadius, groundMask);
+        isGrounded = System.Array.Exists(Physics.OverlapSphere(sphereCenter, groundCheckRadius, groundMask), hit => hit.attachedRigidbody != rb);
 
         rb.linearDamping = isGrounded ? groundDrag : airDrag;
 

@@ -48,8 +48,9 @@ public class RoomGhostTrigger : MonoBehaviour
     private void OnTriggerEnter(Collider other)
     {
         if (!other.CompareTag("Player")) return;
-        // With oneTime off, each entry spawns another ghost, overwriting currentGhost.
+        // With oneTime off, each entry spawns a ghost, unless the last one is still there.
         if (triggered && oneTime) return;
+        if (currentGhost != null) return;
         triggered = true;
         SpawnGhost();
     }

@@ -53,6 +53,16 @@ public class SubtitleWithAudioTrigger : MonoBehaviour
         }
     }
 
+    void OnTriggerExit(Collider other)
+    {
+        // Leaving before the player stops cancels the wait.
+        if (other.CompareTag("Player") && waitCoroutine != null)
+        {
+            StopCoroutine(waitCoroutine);
+            waitCoroutine = null;
+        }
+    }
+
     System.Collections.IEnumerator WaitAndPlay(Rigidbody playerRb)
     {
         while (playerRb.linearVelocity.magnitude > stopSpeedThreshold)

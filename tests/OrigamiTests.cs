@@ -92,7 +92,7 @@ public class OrigamiTests
         manager.Collect("ox");
         Assert.Equal(2, manager.CollectedCount);
         manager.Collect("crane");
-        Assert.Equal((3, 2, 1), (any, animals, all));
+        Assert.Equal((3, 1, 1), (any, animals, all));
         manager.ResetProgress();
         Assert.Equal(0, manager.CollectedCount);
         Assert.False(manager.AllAnimalsCollected);

@@ -47,6 +47,12 @@ public class PlayerTests
         Host.Hold(Keys.dKey, false);
         Host.Run(1f);
         Assert.InRange(Vector3.Distance(before, rig.player.transform.position), 4.9f, 5.1f);
+
+        rig.player.transform.position += Vector3.up * 3f;
+        Host.Heard.Clear();
+        rig.Walk(Keys.wKey, 1f);
+        Assert.Equal(rig.movement.airDrag, rig.body.linearDamping);
+        Assert.Empty(Host.Heard);
     }
 
     [Theory]

@@ -261,7 +261,7 @@ public class StoryTests
         Assert.Equal(("Следователь.", "Кто там?", 1), (current.text, previous.text, last));
         Host.Run(0.6f);
         Assert.False(previous.gameObject.activeSelf);
-        Assert.Equal(new Vector2(0, 40), current.rectTransform.anchoredPosition);
+        Assert.Equal(new Vector2(0, 20), current.rectTransform.anchoredPosition);
         Stage.Press(Keys.enterKey);
         Assert.False(current.gameObject.activeSelf || dialogue.IsDialogueActive);
 
@@ -308,13 +308,20 @@ public class StoryTests
         Rig rig = new Rig().Start();
         DialogueSystem dialogue = Dialogue(out TextMeshProUGUI current, out _, out Image dots);
         Host.Set(dialogue, "requirePlayerInput", false);
+        Host.Set(dialogue, "previousMessage", null);
         dialogue.gameObject.SetActive(true);
         Host.Frame();
         dialogue.StartDialogue(new[] { "Раз", "Два", "Три" });
         Assert.False(dots.gameObject.activeSelf);
         Host.Run(2.05f);
         Assert.Equal("Два", current.text);
-        Host.Run(4f);
+        Host.Run(1f);
+        dialogue.StartDialogue(new[] { "Снова", "Ещё" });
+        Host.Run(1.5f);
+        Assert.Equal("Снова", current.text);
+        Host.Run(1f);
+        Assert.Equal("Ещё", current.text);
+        Host.Run(2f);
         Assert.False(dialogue.IsDialogueActive);
 
         AudioClip pen = Stage.Clip("pen");

@@ -112,6 +112,10 @@ public class ZoneTests
         Rig rig = new Rig().Start();
         Lines(Stage.Zone<OneTimeSubtitleTrigger>(new Vector3(0, 1, 5), 4f), new[] { "Раз", "Два" }, new[] { 1f, 1f }).gameObject.SetActive(true);
 
+        rig.Walk(Keys.wKey, 2.2f);
+        Host.Run(1f);
+        Assert.Equal("", text.text);
+        rig.player.transform.position = Vector3.zero;
         Host.Hold(Keys.wKey, true);
         Host.Run(0.9f);
         Assert.True(rig.player.transform.position.z > 3f);
@@ -169,6 +173,9 @@ public class ZoneTests
         Stage.Wire(trigger, ("audioClip", voice), ("audioDelay", 0.5f), ("audioSourcePoint", Stage.Make("Speaker").transform));
         trigger.gameObject.SetActive(true);
 
+        rig.Walk(Keys.wKey, 1.6f);
+        Host.Run(1f);
+        Assert.Equal("", text.text);
         rig.player.transform.position = new Vector3(0, 0, 5);
         Host.Run(0.3f);
         Assert.Equal("Голос", text.text);
@@ -382,6 +389,14 @@ public class ZoneTests
         Host.Run(1f);
         Assert.False(GameState.IsInMemory);
         Assert.Equal(1, Stage.TimesHeard(sound));
+
+        MemoryFlashback silent = Stage.Zone<MemoryFlashback>(new Vector3(0, 1, -5));
+        silent.OnMemoryEnd.AddListener(() => ended++);
+        silent.gameObject.SetActive(true);
+        rig.player.transform.position = new Vector3(0, 0, -5);
+        Assert.True(Stage.Until(() => GameState.IsInMemory, 0.1f));
+        Assert.True(Stage.Until(() => !GameState.IsInMemory, 0.6f));
+        Assert.Equal(2, ended);
     }
 
     [Fact]
@@ -400,14 +415,17 @@ public class ZoneTests
         BoxCollider doorBox = door.AddComponent<BoxCollider>();
         door.transform.localEulerAngles = new Vector3(0, 90, 0);
         door.SetActive(true);
-        DoorPanicTrigger panic = Stage.Zone<DoorPanicTrigger>(new Vector3(0, 1, 5));
+        DoorPanicTrigger panic = Stage.Zone<DoorPanicTrigger>(new Vector3(0, 1, 5), 4f);
         Stage.Wire(panic, ("heartbeat", heart), ("cameraShake", shake), ("waitTime", 1f), ("doorObject", door), ("doorCreakSound", creak),
             ("playerMovement", rig.movement), ("vignetteImage", vignette));
         panic.gameObject.SetActive(true);
 
         rig.player.transform.position = new Vector3(0, 0, 5);
         Assert.True(Stage.Until(() => GameState.IsPanicking, 0.5f));
-        Host.Run(0.5f);
+        rig.Walk(Keys.dKey, 0.3f);
+        rig.Walk(Keys.aKey, 0.6f);
+        rig.Walk(Keys.dKey, 0.3f);
+        Assert.Equal("", text.text);
         rig.player.transform.position = Vector3.zero;
         Host.Run(0.1f);
         Assert.False(GameState.IsPanicking);

@@ -109,15 +109,16 @@ namespace UnityEngine
             return found;
         }
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask)
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
         {
+            List<Collider> hits = new List<Collider>();
             foreach (Collider col in Colliders(layerMask))
             {
                 if (!col.Box(out Vector3 min, out Vector3 max)) continue;
                 Vector3 closest = new Vector3(Mathf.Clamp(position.x, min.x, max.x), Mathf.Clamp(position.y, min.y, max.y), Mathf.Clamp(position.z, min.z, max.z));
-                if ((closest - position).sqrMagnitude <= radius * radius) return true;
+                if ((closest - position).sqrMagnitude <= radius * radius) hits.Add(col);
             }
-            return false;
+            return hits.ToArray();
         }
 
         /// <summary>Boxes are read from the transforms when asked, so there is nothing to push.</summary>
