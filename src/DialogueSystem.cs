@@ -61,18 +61,18 @@ public class DialogueSystem : MonoBehaviour
         if (UnityEngine.InputSystem.Mouse.current != null)
             mousePressed = UnityEngine.InputSystem.Mouse.current.leftButton.wasPressedThisFrame;
 
-        bool spacePressed = false;
+        bool keyPressed = false;
         if (UnityEngine.InputSystem.Keyboard.current != null)
         {
             if (UnityEngine.InputSystem.Keyboard.current.spaceKey.wasPressedThisFrame ||
                 UnityEngine.InputSystem.Keyboard.current.enterKey.wasPressedThisFrame)
             {
-                spacePressed = true;
+                keyPressed = true;
             }
         }
 
         // Input is acted on only while waiting, so presses during the timed mode do nothing.
-        if (isWaitingForInput && (mousePressed || spacePressed))
+        if (isWaitingForInput && (mousePressed || keyPressed))
         {
             isWaitingForInput = false;
             StopIndicatorPulse();
@@ -169,8 +169,8 @@ public class DialogueSystem : MonoBehaviour
         {
             // Scaled time, so these animations freeze while timeScale is zero.
             elapsed += Time.deltaTime;
-            float alpha = elapsed / fadeDuration;
-            color.a = Mathf.Lerp(1, 0, alpha);
+            float t = elapsed / fadeDuration;
+            color.a = Mathf.Lerp(1, 0, t);
             previousMessage.color = color;
             yield return null;
         }

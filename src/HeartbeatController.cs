@@ -103,9 +103,8 @@ public class HeartbeatController : MonoBehaviour
 
         // стартовый интервал для паники
         float startInterval = 0.5f;
-        // This local hides the currentInterval property, so panic tempo is never shown to outside
-        // readers.
-        float currentInterval = startInterval;
+        // Kept in a local, so the panic tempo is never shown to outside readers of currentInterval.
+        float panicInterval = startInterval;
         float nextBeat = Time.time;
 
         // A duration of zero or less skips the loop, and panic mode turns off at once.
@@ -114,12 +113,12 @@ public class HeartbeatController : MonoBehaviour
             elapsed += Time.deltaTime;
             // плавно уменьшаем интервал от startInterval до finalInterval
             float t = elapsed / duration;
-            currentInterval = Mathf.Lerp(startInterval, finalInterval, t);
+            panicInterval = Mathf.Lerp(startInterval, finalInterval, t);
 
             if (Time.time >= nextBeat)
             {
                 PlayHeartbeat();
-                nextBeat = Time.time + currentInterval;
+                nextBeat = Time.time + panicInterval;
             }
 
             yield return null;
