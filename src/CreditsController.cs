@@ -168,9 +168,8 @@ public class CreditsController : MonoBehaviour
             if (!keepPreviousLines && i > 0)
             {
                 // The last line that was played; skipped slots and lines are passed over.
-                CanvasGroup prevCg = lastPlayed;
-                if (prevCg != null)
-                    StartCoroutine(FadeOut(prevCg, 0.5f));
+                if (lastPlayed != null)
+                    StartCoroutine(FadeOut(lastPlayed, 0.5f));
             }
             lastPlayed = cg;
         }

@@ -43,7 +43,6 @@ public class FlickerLight : MonoBehaviour
         if (!enabled)
         {
             lightSource.intensity = baseIntensity;
-            return;
         }
     }
 }

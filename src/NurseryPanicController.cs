@@ -133,7 +133,6 @@ public class NurseryPanicController : MonoBehaviour
 
         // IsPanicking is cleared only after the screen is clear and control is back on.
         GameState.IsPanicking = false;
-        GameState.HasCompletedNursery = true;
 
         // Unlocks the bedroom objects in this scene; a later scene load gets the same result from
         // ParentsRoomActivator.Start via HasCompletedNursery.

@@ -15,8 +15,7 @@ public class ParentsRoomActivator : MonoBehaviour
     {
         // Restores the right state on scene start from the saved completion flag; objects start
         // hidden otherwise.
-        bool isReady = GameState.HasCompletedNursery;
-        SetParentsRoomActive(isReady);
+        SetParentsRoomActive(GameState.HasCompletedNursery);
     }
 
     // Вызывается NurseryPanicController
